@@ -683,7 +683,7 @@ public partial class Reports_newProductTopSaleReport : System.Web.UI.Page
 
     protected void ddListShop_SelectedIndexChanged(object sender, EventArgs e)
     {
-        createChkListProductGroup("-1");
+        createChkListProductGroup(ddListShop.SelectedValue);
     }
     protected void chkListCategory_SelectedIndexChanged(object sender, EventArgs e)
     {
@@ -725,6 +725,7 @@ public partial class Reports_newProductTopSaleReport : System.Web.UI.Page
         if (resultId == "")
         {
             chkListCategory.Items.Clear();
+            chkListProduct.Items.Clear();
         }
         else
         {
@@ -850,8 +851,8 @@ public partial class Reports_newProductTopSaleReport : System.Web.UI.Page
         }
         for (int i = 0; i < rs.Rows.Count; i++)
         {
-            grandAmt = grandAmt + Convert.ToDecimal(rs.Rows[i]["Amount"]);
-            grandNet = grandNet + Convert.ToDecimal(rs.Rows[i]["NetPrice"]);
+            grandAmt = grandAmt + (rs.Rows[i]["Amount"].ToString() != "" ? Convert.ToDecimal(rs.Rows[i]["Amount"]) : 0);
+            grandNet = grandNet + (rs.Rows[i]["NetPrice"].ToString() != "" ? Convert.ToDecimal(rs.Rows[i]["NetPrice"]) : 0);
             grandPct = Convert.ToDecimal(100);
         }
         if (maxloop != 0)
@@ -1141,6 +1142,8 @@ public partial class Reports_newProductTopSaleReport : System.Web.UI.Page
         string groupId = "";
         int count = 0;
         DataTable rs = new DataTable();
+        if (rsProduct.Rows.Count == 0)
+            return rs;
         wer = "SELECT * FROM";
         wer += "\r\n (";
         wer += "\r\n SELECT pd.ProductGroupID,p.ProductDeptID,p.ProductID,p.ProductCode,p.ProductName,pp.ProductPrice,SUM(od.Amount) AS Amount,SUM(odd.SalePrice) AS TotalPrice,(SUM(odd.TotalRetailPrice-odd.SalePrice)) AS DiscountPrice,SUM(odd.TotalRetailPrice) AS NetPrice";
@@ -1188,6 +1191,8 @@ public partial class Reports_newProductTopSaleReport : System.Web.UI.Page
         wer += "\r\n LEFT JOIN productdept AS pd ON(p.ProductDeptID=pd.ProductDeptID)";
         wer += "\r\n WHERE 1=1";
         wer += "\r\n AND ot.Deleted = 0";
+        wer += "\r\n AND ot.ReceiptID > 0";
+        wer += "\r\n AND ot.TransactionStatusID = 2";
         if (startDate != "")
         {
             wer = wer + "\r\n AND ot.SaleDate >= '" + startDate + "'";

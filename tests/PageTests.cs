@@ -127,14 +127,14 @@ public class PageTests
     public void ReopenByPageLink()
     {
         var page = Opened();
-        page.Post("ddListShop", ("ddListShop", "2"));
-        page.Post("", ("PeriodType", "radioYear"), ("ddListOrderType", "1"), ("txtLimit", "1"), page.Box("chkListCategory", "Rice"), ("btnReport", "1"));
-        Assert.Equal(new[] { "Rice Box" }, page.Products());
+        page.Post("ddListShop", ("ddListShop", "1"));
+        page.Post("", ("PeriodType", "radioYear"), ("ddListOrderType", "1"), ("txtLimit", "1"), page.Box("chkListCategory", "Coffee"), ("btnReport", "1"));
+        Assert.Equal(new[] { "Latte" }, page.Products());
         page.Open("?page=2");
-        Assert.Equal(new[] { "Rice Box" }, page.Products());
-        Assert.Equal(new[] { "5", "140.00", "100.00" }, page.Row("รวมทั้งสิ้น"));
-        Assert.Equal(("radioYear", "2", "1", "1"), (page.Form["PeriodType"], page.Form["ddListShop"], page.Form["ddListOrderType"], page.Form["txtLimit"]));
-        Assert.Contains(KeyValuePair.Create("chkListCategory$0", "1"), page.Form);
+        Assert.Equal(new[] { "Latte" }, page.Products());
+        Assert.Equal(new[] { "12", "260.00", "100.00" }, page.Row("รวมทั้งสิ้น"));
+        Assert.Equal(("radioYear", "1", "1", "1"), (page.Form["PeriodType"], page.Form["ddListShop"], page.Form["ddListOrderType"], page.Form["txtLimit"]));
+        Assert.Contains(KeyValuePair.Create("chkListCategory$2", "3"), page.Form);
     }
 
     [Fact]
@@ -155,8 +155,8 @@ public class PageTests
         Assert.Equal(new[] { "Pad Thai" }, lastYear.Products());
         var period = Report(("PeriodType", "radioPeriod"), ("ddListDay", "20"), ("ddListMonth", "3"), ("ddListYear", Year),
             ("ddListDayTo", "1"), ("ddListMonthTo", "4"), ("ddListYearTo", Year));
-        Assert.Equal(new[] { "Latte", "Rice Box", "Fried Rice" }, period.Products());
-        Assert.Equal(new[] { "9", "340.00", "100.00" }, period.Row("รวมทั้งสิ้น"));
+        Assert.Equal(new[] { "Latte", "Rice Box", "Fried Rice", "Extra Shot" }, period.Products());
+        Assert.Equal(new[] { "11", "340.00", "100.00" }, period.Row("รวมทั้งสิ้น"));
     }
 
     [Fact]

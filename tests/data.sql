@@ -1,6 +1,7 @@
 -- Test data: three shops (staff role 1 may access 1 and 2), two groups, three depts, five products,
 -- sales in March and April of this year and on the last day of last year; transaction 4 is not
--- finished (TransactionStatusID 1) and must be left out; Extra Shot is sold as a comment line.
+-- finished (TransactionStatusID 1) and must be left out, its comment line too; Extra Shot is sold as
+-- a comment line, in transaction 3 with no discount detail.
 SET NAMES utf8mb4;
 SET @y = YEAR(CURDATE());
 INSERT INTO productlevel VALUES (1, 'Shop A', 0), (2, 'Shop B', 0), (3, 'Shop C', 0);
@@ -22,10 +23,10 @@ INSERT INTO orderdetail VALUES
   (1, 3, 1, 4, 0, 4),
   (1, 4, 1, 3, 0, 10),
   (1, 5, 1, 3, 0, 5);
-INSERT INTO ordercommentdetail VALUES (3, 1, 1, 5, 0);
+INSERT INTO ordercommentdetail VALUES (3, 1, 1, 5, 0), (1, 4, 1, 5, 3), (1, 3, 1, 5, 2);
 INSERT INTO orderdiscountdetail VALUES
   (1, 1, 1, 1, 100, 100), (2, 1, 1, 3, 60, 60), (3, 1, 1, 4, 50, 50), (3, 1, 1, 5, 10, 10),
   (1, 2, 1, 1, 50, 50), (2, 2, 1, 2, 90, 90),
   (1, 3, 1, 4, 200, 200),
-  (1, 4, 1, 3, 999, 999),
+  (1, 4, 1, 3, 999, 999), (1, 4, 1, 5, 30, 30),
   (1, 5, 1, 3, 300, 300);
