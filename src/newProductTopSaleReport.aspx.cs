@@ -1138,36 +1138,36 @@ public partial class Reports_newProductTopSaleReport : System.Web.UI.Page
 
     protected DataTable getTopSaleReport(string startDate, string endDate, string shopId, DataTable rsProduct, string orderBy)
     {
-        string wer = "";
-        string groupId = "";
+        string sql = "";
+        string productId = "";
         int count = 0;
         DataTable rs = new DataTable();
         if (rsProduct.Rows.Count == 0)
             return rs;
-        wer = "SELECT * FROM";
-        wer += "\r\n (";
-        wer += "\r\n SELECT pd.ProductGroupID,p.ProductDeptID,p.ProductID,p.ProductCode,p.ProductName,pp.ProductPrice,SUM(od.Amount) AS Amount,SUM(odd.SalePrice) AS TotalPrice,(SUM(odd.TotalRetailPrice-odd.SalePrice)) AS DiscountPrice,SUM(odd.TotalRetailPrice) AS NetPrice";
-        wer += "\r\n FROM ordertransaction AS ot";
-        wer += "\r\n JOIN orderdetail AS od ON(ot.TransactionID=od.TransactionID AND ot.ComputerID=od.ComputerID AND od.ProductSetType NOT IN(-1,-3,14,16))";
-        wer += "\r\n JOIN orderdiscountdetail AS odd ON(od.OrderDetailID=odd.OrderDetailID AND od.TransactionID=odd.TransactionID AND od.ComputerID=odd.ComputerID AND od.ProductID=odd.FoodID)";
-        wer += "\r\n LEFT JOIN products AS p ON(od.ProductID=p.ProductID)";
-        wer += "\r\n LEFT JOIN productprice AS pp ON(od.ProductID=pp.ProductID)";
-        wer += "\r\n JOIN productdept AS pd ON(p.ProductDeptID=pd.ProductDeptID)";
-        wer += "\r\n WHERE 1=1";
-        wer += "\r\n AND ot.Deleted = 0";
-        wer += "\r\n AND ot.ReceiptID > 0";
-        wer += "\r\n AND ot.TransactionStatusID = 2";
+        sql = "SELECT * FROM";
+        sql += "\r\n (";
+        sql += "\r\n SELECT pd.ProductGroupID,p.ProductDeptID,p.ProductID,p.ProductCode,p.ProductName,pp.ProductPrice,SUM(od.Amount) AS Amount,SUM(odd.SalePrice) AS TotalPrice,(SUM(odd.TotalRetailPrice-odd.SalePrice)) AS DiscountPrice,SUM(odd.TotalRetailPrice) AS NetPrice";
+        sql += "\r\n FROM ordertransaction AS ot";
+        sql += "\r\n JOIN orderdetail AS od ON(ot.TransactionID=od.TransactionID AND ot.ComputerID=od.ComputerID AND od.ProductSetType NOT IN(-1,-3,14,16))";
+        sql += "\r\n JOIN orderdiscountdetail AS odd ON(od.OrderDetailID=odd.OrderDetailID AND od.TransactionID=odd.TransactionID AND od.ComputerID=odd.ComputerID AND od.ProductID=odd.FoodID)";
+        sql += "\r\n LEFT JOIN products AS p ON(od.ProductID=p.ProductID)";
+        sql += "\r\n LEFT JOIN productprice AS pp ON(od.ProductID=pp.ProductID)";
+        sql += "\r\n JOIN productdept AS pd ON(p.ProductDeptID=pd.ProductDeptID)";
+        sql += "\r\n WHERE 1=1";
+        sql += "\r\n AND ot.Deleted = 0";
+        sql += "\r\n AND ot.ReceiptID > 0";
+        sql += "\r\n AND ot.TransactionStatusID = 2";
         if (startDate != "")
         {
-            wer = wer + "\r\n AND ot.SaleDate >= '" + startDate + "'";
+            sql = sql + "\r\n AND ot.SaleDate >= '" + startDate + "'";
         }
         if (endDate != "")
         {
-            wer = wer + "\r\n AND ot.SaleDate <= '" + endDate + "'";
+            sql = sql + "\r\n AND ot.SaleDate <= '" + endDate + "'";
         }
         if (shopId != "-1")
         {
-            wer = wer + "\r\n AND ot.ShopID = " + quoteValue(shopId);
+            sql = sql + "\r\n AND ot.ShopID = " + quoteValue(shopId);
         }
         if (rsProduct.Rows.Count > 0)
         {
@@ -1175,35 +1175,35 @@ public partial class Reports_newProductTopSaleReport : System.Web.UI.Page
             {
                 count += 1;
                 if (count != 1)
-                    groupId += ",";
-                groupId += rsProduct.Rows[j]["ProductID"].ToString();
+                    productId += ",";
+                productId += rsProduct.Rows[j]["ProductID"].ToString();
             }
-            wer = wer + "\r\n AND p.ProductID IN(" + groupId + ")";
+            sql = sql + "\r\n AND p.ProductID IN(" + productId + ")";
         }
-        wer += "\r\n GROUP BY pd.ProductGroupID,p.ProductDeptID,p.ProductID,p.ProductCode,p.ProductName";
-        wer += "\r\n UNION";
-        wer += "\r\n SELECT pd.ProductGroupID,p.ProductDeptID,p.ProductID,p.ProductCode,p.ProductName,pp.ProductPrice,SUM(CASE WHEN ocd.Amount=0 THEN 1 ELSE ocd.Amount END) AS Amount,SUM(odd.SalePrice) AS TotalPrice,(SUM(odd.TotalRetailPrice-odd.SalePrice)) AS DiscountPrice,SUM(odd.TotalRetailPrice) AS NetPrice";
-        wer += "\r\n FROM ordertransaction AS ot";
-        wer += "\r\n LEFT JOIN ordercommentdetail AS ocd ON(ot.TransactionID=ocd.TransactionID AND ot.ComputerID=ocd.ComputerID)";
-        wer += "\r\n LEFT JOIN orderdiscountdetail AS odd ON(ocd.OrderDetailID=odd.OrderDetailID AND ocd.TransactionID=odd.TransactionID AND ocd.ComputerID=odd.ComputerID AND ocd.CommentID=odd.FoodID)";
-        wer += "\r\n LEFT JOIN products AS p ON(ocd.CommentID=p.ProductID)";
-        wer += "\r\n LEFT JOIN productprice AS pp ON(ocd.CommentID=pp.ProductID)";
-        wer += "\r\n LEFT JOIN productdept AS pd ON(p.ProductDeptID=pd.ProductDeptID)";
-        wer += "\r\n WHERE 1=1";
-        wer += "\r\n AND ot.Deleted = 0";
-        wer += "\r\n AND ot.ReceiptID > 0";
-        wer += "\r\n AND ot.TransactionStatusID = 2";
+        sql += "\r\n GROUP BY pd.ProductGroupID,p.ProductDeptID,p.ProductID,p.ProductCode,p.ProductName";
+        sql += "\r\n UNION";
+        sql += "\r\n SELECT pd.ProductGroupID,p.ProductDeptID,p.ProductID,p.ProductCode,p.ProductName,pp.ProductPrice,SUM(CASE WHEN ocd.Amount=0 THEN 1 ELSE ocd.Amount END) AS Amount,SUM(odd.SalePrice) AS TotalPrice,(SUM(odd.TotalRetailPrice-odd.SalePrice)) AS DiscountPrice,SUM(odd.TotalRetailPrice) AS NetPrice";
+        sql += "\r\n FROM ordertransaction AS ot";
+        sql += "\r\n LEFT JOIN ordercommentdetail AS ocd ON(ot.TransactionID=ocd.TransactionID AND ot.ComputerID=ocd.ComputerID)";
+        sql += "\r\n LEFT JOIN orderdiscountdetail AS odd ON(ocd.OrderDetailID=odd.OrderDetailID AND ocd.TransactionID=odd.TransactionID AND ocd.ComputerID=odd.ComputerID AND ocd.CommentID=odd.FoodID)";
+        sql += "\r\n LEFT JOIN products AS p ON(ocd.CommentID=p.ProductID)";
+        sql += "\r\n LEFT JOIN productprice AS pp ON(ocd.CommentID=pp.ProductID)";
+        sql += "\r\n LEFT JOIN productdept AS pd ON(p.ProductDeptID=pd.ProductDeptID)";
+        sql += "\r\n WHERE 1=1";
+        sql += "\r\n AND ot.Deleted = 0";
+        sql += "\r\n AND ot.ReceiptID > 0";
+        sql += "\r\n AND ot.TransactionStatusID = 2";
         if (startDate != "")
         {
-            wer = wer + "\r\n AND ot.SaleDate >= '" + startDate + "'";
+            sql = sql + "\r\n AND ot.SaleDate >= '" + startDate + "'";
         }
         if (endDate != "")
         {
-            wer = wer + "\r\n AND ot.SaleDate <= '" + endDate + "'";
+            sql = sql + "\r\n AND ot.SaleDate <= '" + endDate + "'";
         }
         if (shopId != "-1")
         {
-            wer = wer + "\r\n AND ot.ShopID = " + quoteValue(shopId);
+            sql = sql + "\r\n AND ot.ShopID = " + quoteValue(shopId);
         }
         if (rsProduct.Rows.Count > 0)
         {
@@ -1211,30 +1211,30 @@ public partial class Reports_newProductTopSaleReport : System.Web.UI.Page
             {
                 count += 1;
                 if (count != 1)
-                    groupId += ",";
-                groupId += rsProduct.Rows[j]["ProductID"].ToString();
+                    productId += ",";
+                productId += rsProduct.Rows[j]["ProductID"].ToString();
             }
-            wer = wer + "\r\n AND p.ProductID IN(" + groupId + ")";
+            sql = sql + "\r\n AND p.ProductID IN(" + productId + ")";
         }
-        wer += "\r\n GROUP BY pd.ProductGroupID,p.ProductDeptID,p.ProductID,p.ProductCode,p.ProductName";
-        wer += "\r\n ) AS temp";
+        sql += "\r\n GROUP BY pd.ProductGroupID,p.ProductDeptID,p.ProductID,p.ProductCode,p.ProductName";
+        sql += "\r\n ) AS temp";
         if (orderBy == "0")
         {
-            wer += "\r\n ORDER BY temp.NetPrice DESC";
+            sql += "\r\n ORDER BY temp.NetPrice DESC";
         }
         else if (orderBy == "1")
         {
-            wer += "\r\n ORDER BY temp.Amount DESC";
+            sql += "\r\n ORDER BY temp.Amount DESC";
         }
         else if (orderBy == "2")
         {
-            wer += "\r\n ORDER BY temp.NetPrice ASC";
+            sql += "\r\n ORDER BY temp.NetPrice ASC";
         }
         else if (orderBy == "3")
         {
-            wer += "\r\n ORDER BY temp.Amount ASC";
+            sql += "\r\n ORDER BY temp.Amount ASC";
         }
-        rs = db.List(wer, conn);
+        rs = db.List(sql, conn);
         return rs;
     }
 }
