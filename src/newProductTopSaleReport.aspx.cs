@@ -121,7 +121,7 @@ public partial class Reports_newProductTopSaleReport : System.Web.UI.Page
                     if (Session["productGroupID"].ToString() != "")
                     {
                         # region selected group
-                        if (grouparry[0].ToString() == "-1")
+                        if (grouparry[0] == "-1")
                         {
                             for (int i = 0; i < chkListGroup.Items.Count; i++)
                             {
@@ -146,7 +146,7 @@ public partial class Reports_newProductTopSaleReport : System.Web.UI.Page
                     if (Session["productDeptID"].ToString() != "")
                     {
                         # region selected dept
-                        if (deptarry[0].ToString() == "-1")
+                        if (deptarry[0] == "-1")
                         {
                             for (int i = 0; i < chkListCategory.Items.Count; i++)
                             {
@@ -171,7 +171,7 @@ public partial class Reports_newProductTopSaleReport : System.Web.UI.Page
                     if (Session["productID"].ToString() != "")
                     {
                         # region selected product
-                        if (productarry[0].ToString() == "-1")
+                        if (productarry[0] == "-1")
                         {
                             for (int i = 0; i < chkListProduct.Items.Count; i++)
                             {
@@ -486,7 +486,7 @@ public partial class Reports_newProductTopSaleReport : System.Web.UI.Page
         string showEnd = "";
         string periodType = "";
         int lang = Convert.ToInt32(Session["LangID"]);
-        Session["shopID"] = shopId.ToString();
+        Session["shopID"] = shopId;
 
         string orderBy = ddListOrderType.SelectedValue;
         Session["PageOrderBy"] = orderBy;
@@ -541,12 +541,12 @@ public partial class Reports_newProductTopSaleReport : System.Web.UI.Page
             yearTo = ddListYearTo.SelectedValue;
 
             Session["periodType"] = "period";
-            Session["day"] = ddListDay.SelectedValue.ToString();
-            Session["month"] = ddListMonth.SelectedValue.ToString();
-            Session["year"] = ddListYear.SelectedValue.ToString();
-            Session["dayTo"] = ddListDayTo.SelectedValue.ToString();
-            Session["monthTo"] = ddListMonthTo.SelectedValue.ToString();
-            Session["yearTo"] = ddListYearTo.SelectedValue.ToString();
+            Session["day"] = ddListDay.SelectedValue;
+            Session["month"] = ddListMonth.SelectedValue;
+            Session["year"] = ddListYear.SelectedValue;
+            Session["dayTo"] = ddListDayTo.SelectedValue;
+            Session["monthTo"] = ddListMonthTo.SelectedValue;
+            Session["yearTo"] = ddListYearTo.SelectedValue;
 
             showStart = String.Format("{0:0000}", Convert.ToInt32(year)) + "-" + String.Format("{0:00}", Convert.ToInt32(month)) + "-" + String.Format("{0:00}", Convert.ToInt32(day));
             showEnd = String.Format("{0:0000}", Convert.ToInt32(yearTo)) + "-" + String.Format("{0:00}", Convert.ToInt32(monthTo)) + "-" + String.Format("{0:00}", Convert.ToInt32(dayTo));
@@ -566,7 +566,7 @@ public partial class Reports_newProductTopSaleReport : System.Web.UI.Page
                 groupID += quoteValue(chkListGroup.Items[i].Value);
             }
         }
-        Session["productGroupID"] = groupID.ToString();
+        Session["productGroupID"] = groupID;
 
         count = 0;
         for (int i = 0; i < chkListCategory.Items.Count; i++)
@@ -579,7 +579,7 @@ public partial class Reports_newProductTopSaleReport : System.Web.UI.Page
                 deptID += quoteValue(chkListCategory.Items[i].Value);
             }
         }
-        Session["productDeptID"] = deptID.ToString();
+        Session["productDeptID"] = deptID;
 
         count = 0;
         for (int i = 0; i < chkListProduct.Items.Count; i++)
@@ -592,7 +592,7 @@ public partial class Reports_newProductTopSaleReport : System.Web.UI.Page
                 prodID += quoteValue(chkListProduct.Items[i].Value);
             }
         }
-        Session["productID"] = prodID.ToString();
+        Session["productID"] = prodID;
 
         DataTable rsGroup = new DataTable();
         DataTable rsDept = new DataTable();
@@ -853,7 +853,7 @@ public partial class Reports_newProductTopSaleReport : System.Web.UI.Page
         {
             grandAmt = grandAmt + (rs.Rows[i]["Amount"].ToString() != "" ? Convert.ToDecimal(rs.Rows[i]["Amount"]) : 0);
             grandNet = grandNet + (rs.Rows[i]["NetPrice"].ToString() != "" ? Convert.ToDecimal(rs.Rows[i]["NetPrice"]) : 0);
-            grandPct = Convert.ToDecimal(100);
+            grandPct = 100;
         }
         if (maxloop != 0)
         {
@@ -931,7 +931,7 @@ public partial class Reports_newProductTopSaleReport : System.Web.UI.Page
                 }
                 if ((net != 0) && (grandNet != 0))
                 {
-                    pct = (net / grandNet) * Convert.ToDecimal(100);
+                    pct = (net / grandNet) * 100;
                 }
                 else
                 {
