@@ -353,8 +353,7 @@ public partial class Reports_newProductTopSaleReport : System.Web.UI.Page
         string sql = "SELECT * FROM productgroup WHERE deleted = 0";
         if (shopId != "-1")
             sql += " and ProductLevelID in(" + quoteValue(shopId) + ")";
-        DataTable rs = new DataTable();
-        rs = db.List(sql, conn);
+        DataTable rs = db.List(sql, conn);
 
         chkListGroup.DataSource = rs;
         chkListGroup.DataTextField = "ProductGroupName";
@@ -388,8 +387,7 @@ public partial class Reports_newProductTopSaleReport : System.Web.UI.Page
         string sql = "SELECT * FROM productdept WHERE deleted = 0";
         if (groupId != "-1")
             sql += " and ProductGroupID in(" + groupId + ")";
-        DataTable rs = new DataTable();
-        rs = db.List(sql, conn);
+        DataTable rs = db.List(sql, conn);
 
         chkListCategory.DataSource = rs;
         chkListCategory.DataTextField = "ProductDeptName";
@@ -423,8 +421,7 @@ public partial class Reports_newProductTopSaleReport : System.Web.UI.Page
         string sql = "SELECT * FROM products WHERE deleted = 0";
         if (deptId != "-1")
             sql += " and ProductDeptID in(" + deptId + ")";
-        DataTable rs = new DataTable();
-        rs = db.List(sql, conn);
+        DataTable rs = db.List(sql, conn);
 
         chkListProduct.DataSource = rs;
         chkListProduct.DataTextField = "ProductName";
@@ -763,13 +760,11 @@ public partial class Reports_newProductTopSaleReport : System.Web.UI.Page
     protected void createTopSaleReportTable(bool isExport, DataTable rsGroup, DataTable rsDept, DataTable rsProduct, DataTable rs, int lang, int page, string limit, string paramStart, string paramEnd, string shopName)
     {
         DataSet ds = new DataSet();
-        DataTable dt = new DataTable();
-        dt = ds.Tables.Add("Data");
+        DataTable dt = ds.Tables.Add("Data");
         dt.Columns.Add("Description");
         dt.Columns.Add("Value1", Type.GetType("System.Double"));
 
-        string result = "";
-        result = genTopSaleReportTable(isExport, rsGroup, rsDept, rsProduct, rs, ref dt, lang, page, limit, paramStart, paramEnd, shopName);
+        string result = genTopSaleReportTable(isExport, rsGroup, rsDept, rsProduct, rs, ref dt, lang, page, limit, paramStart, paramEnd, shopName);
         
         if (result != "")
         {
@@ -1051,8 +1046,7 @@ public partial class Reports_newProductTopSaleReport : System.Web.UI.Page
     protected DataTable getPropertyData()
     {
         string sql = "SELECT * FROM property";
-        DataTable rs = new DataTable();
-        rs = db.List(sql, conn);
+        DataTable rs = db.List(sql, conn);
         return rs;
     }
     protected DataTable getProductLevelData(string shopId)
